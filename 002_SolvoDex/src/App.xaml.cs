@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SolvoDex
+{
+    public partial class App : Application
+    {
+    }
+}
