@@ -22,7 +22,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows.Controls;
 using System;
-using TouchSocket.Resources;
 using System.Data.SqlClient;
 using Microsoft.VisualBasic.ApplicationServices;
 

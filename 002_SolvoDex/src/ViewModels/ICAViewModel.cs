@@ -1,10 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SolvoDex.Common;
-using SolvoDex.DBOperationService;
 using SolvoDex.Models;
 using SolvoDex.Moddels;
-using SolvoDex.Resources.AlertBox;
 using SolvoDex.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -4,7 +4,6 @@ using SolvoDex.Common;
 using SolvoDex.Models;
 using SolvoDex.Utils;
 using SolvoDex.Views;
-using SolvoDex.Views.Control;
 using System;
 using System.Diagnostics;
 using System.Windows;
