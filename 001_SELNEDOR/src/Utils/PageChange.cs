@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.Linq;
 
 namespace SELNEDOR.Utils
 {
@@ -15,7 +14,7 @@ namespace SELNEDOR.Utils
 
         public static int Getcount(string begin, string end, string localIp)
         {
-            return Convert.ToInt32(MSSQLHelper.GetSingle("SELECT COUNT(1)" + Range, Parameters(begin, end, localIp)));
+            return Convert.ToInt32(MSSQLHelper.GetSingle("SELECT COUNT(1)" + Range, Begin(begin), End(end), Ip(localIp)));
         }
 
         /// <summary>
@@ -23,7 +22,7 @@ namespace SELNEDOR.Utils
         /// </summary>
         public static int Getcount_Normal(string begin, string end, string localIp)
         {
-            return Convert.ToInt32(MSSQLHelper.GetSingle("SELECT COUNT(1)" + Range + " AND [check_Result] = 1", Parameters(begin, end, localIp)));
+            return Convert.ToInt32(MSSQLHelper.GetSingle("SELECT COUNT(1)" + Range + " AND [check_Result] = 1", Begin(begin), End(end), Ip(localIp)));
         }
 
         /// <summary>
@@ -32,18 +31,22 @@ namespace SELNEDOR.Utils
         public static DataTable GetData(int count, string begin, string end, string localIp)
         {
             return MSSQLHelper.Query("SELECT TOP (@count) [Id], [Protocol], [Ip_Source], [Ip_Destination], [Info], [Time], [check_Result], [rgjc_Answer]"
-                + Range + " ORDER BY [Time] DESC", Parameters(begin, end, localIp, new SqlParameter("@count", count)));
+                + Range + " ORDER BY [Time] DESC", new SqlParameter("@count", count), Begin(begin), End(end), Ip(localIp));
         }
 
-        private static SqlParameter[] Parameters(string begin, string end, string localIp, params SqlParameter[] more)
+        private static SqlParameter Begin(string begin)
         {
-            SqlParameter[] range =
-            {
-                new SqlParameter("@begin", Convert.ToDateTime(begin)),
-                new SqlParameter("@end", Convert.ToDateTime(end)),
-                new SqlParameter("@ip", localIp)
-            };
-            return range.Concat(more).ToArray();
+            return new SqlParameter("@begin", Convert.ToDateTime(begin));
+        }
+
+        private static SqlParameter End(string end)
+        {
+            return new SqlParameter("@end", Convert.ToDateTime(end));
+        }
+
+        private static SqlParameter Ip(string localIp)
+        {
+            return new SqlParameter("@ip", localIp);
         }
     }
 }
