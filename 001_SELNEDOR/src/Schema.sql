@@ -12,3 +12,6 @@ CREATE TABLE [IID_DataTraffic] (
 );
 CREATE TABLE [INSGversion] ([version] NVARCHAR(20), [update_time] DATETIME);
 CREATE TABLE [SELNEDOR_Identify] ([getDeviceSN] NVARCHAR(100), [deviceId] INT, [time] DATETIME);
+-- The seed rows: the first device registered gets deviceId 1, and the Version window finds the version.
+INSERT INTO [SELNEDOR_Identify] ([getDeviceSN], [deviceId], [time]) VALUES (NULL, 0, '2000-01-01 00:00:00');
+INSERT INTO [INSGversion] ([version], [update_time]) VALUES ('1.0.0', '2000-01-01 00:00:00');

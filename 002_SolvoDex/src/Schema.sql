@@ -11,6 +11,8 @@ CREATE TABLE [IID_DataTraffic] (
     [Info] NVARCHAR(1000), [Time] DATETIME, [check_Result] INT, [rgjc_Answer] INT
 );
 CREATE TABLE [INSGversion] ([version] NVARCHAR(20), [update_time] DATETIME);
+-- The seed row: the Version window finds the version.
+INSERT INTO [INSGversion] ([version], [update_time]) VALUES ('1.0.0', '2000-01-01 00:00:00');
 -- One captured packet a row, as the ICA screen reads it.
 CREATE TABLE [ICA_DataTraffic] (
     [dst] NVARCHAR(50), [src] NVARCHAR(50), [type] NVARCHAR(20), [version] NVARCHAR(20), [ihl] NVARCHAR(20),

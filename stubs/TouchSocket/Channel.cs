@@ -79,13 +79,9 @@ namespace TouchSocket.Rpc.TouchRpc
             }
         }
 
-        public void Answer(Frame frame, ResultCode code, string message)
+        public void Answer(Frame frame, ResultCode code)
         {
-            Send(FrameKind.Answer, frame.Id, frame.Route, w =>
-            {
-                w.Write((int)code);
-                w.Write(message);
-            });
+            Send(FrameKind.Answer, frame.Id, frame.Route, w => w.Write((int)code));
         }
 
         public Frame Read()
@@ -117,7 +113,7 @@ namespace TouchSocket.Rpc.TouchRpc
             tcp.Close();
             foreach (var request in requests.Values)
             {
-                request.End(ResultCode.Error, TouchSocketMessages.Disconnected);
+                request.End(ResultCode.Error);
             }
             foreach (var file in answering.Values)
             {
@@ -136,9 +132,9 @@ namespace TouchSocket.Rpc.TouchRpc
             var request = new Request { Op = op, Push = push };
             try
             {
-                if (!Permit(op))
+                if (!Permit())
                 {
-                    return op.Finish(new Result(ResultCode.Error, TouchSocketMessages.OperationRefused));
+                    return op.Finish(new Result(ResultCode.Error));
                 }
                 requests[id] = request;
                 if (Volatile.Read(ref closed) == 1)
@@ -171,9 +167,9 @@ namespace TouchSocket.Rpc.TouchRpc
                 }
                 request.Result.Task.Wait();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                request.End(ResultCode.Error, ex.Message);
+                request.End(ResultCode.Error);
             }
             finally
             {
@@ -191,7 +187,7 @@ namespace TouchSocket.Rpc.TouchRpc
                 if (request.Op.Token.IsCancellationRequested)
                 {
                     Send(FrameKind.Cancel, id, route);
-                    request.End(ResultCode.Canceled, TouchSocketMessages.Canceled);
+                    request.End(ResultCode.Canceled);
                     return;
                 }
                 int n = file.Read(buffer, 0, buffer.Length);
@@ -248,9 +244,9 @@ namespace TouchSocket.Rpc.TouchRpc
                             ? new FileOperator { SavePath = reader.ReadString(), Flags = (TransferFlags)reader.ReadInt32() }
                             : new FileOperator { ResourcePath = reader.ReadString() };
                         long number = reader.ReadInt64();
-                        if (!Permit(op))
+                        if (!Permit())
                         {
-                            Answer(frame, ResultCode.Error, TouchSocketMessages.OperationRefused);
+                            Answer(frame, ResultCode.Error);
                             return;
                         }
                         long offset, length;
@@ -289,7 +285,7 @@ namespace TouchSocket.Rpc.TouchRpc
                         if (answering.TryRemove(key, out file))
                         {
                             file.Dispose();
-                            Answer(frame, ResultCode.Success, "");
+                            Answer(frame, ResultCode.Success);
                         }
                         break;
                     case FrameKind.Cancel:
@@ -300,11 +296,11 @@ namespace TouchSocket.Rpc.TouchRpc
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 answering.TryRemove(key, out _);
                 file?.Dispose();
-                Answer(frame, ResultCode.Error, ex.Message);
+                Answer(frame, ResultCode.Error);
             }
         }
 
@@ -350,7 +346,7 @@ namespace TouchSocket.Rpc.TouchRpc
                         if (request.Op.Token.IsCancellationRequested)
                         {
                             Send(FrameKind.Cancel, frame.Id, frame.Route);
-                            request.End(ResultCode.Canceled, TouchSocketMessages.Canceled);
+                            request.End(ResultCode.Canceled);
                             return;
                         }
                         request.Stream.Write(frame.Body, frame.Offset, frame.Length);
@@ -358,16 +354,16 @@ namespace TouchSocket.Rpc.TouchRpc
                         break;
                     case FrameKind.PullEnd:
                         request.Stream.Dispose();
-                        request.End(ResultCode.Success, "");
+                        request.End(ResultCode.Success);
                         break;
                     case FrameKind.Answer:
-                        request.End((ResultCode)reader.ReadInt32(), reader.ReadString());
+                        request.End((ResultCode)reader.ReadInt32());
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                request.End(ResultCode.Error, ex.Message);
+                request.End(ResultCode.Error);
                 Send(FrameKind.Cancel, frame.Id, frame.Route);
             }
         }
@@ -375,9 +371,9 @@ namespace TouchSocket.Rpc.TouchRpc
         /// <summary>
         /// Asks the plugins, if UsePlugin was set; refused unless one permits.
         /// </summary>
-        private bool Permit(FileOperator op)
+        private bool Permit()
         {
-            var e = new FileOperationEventArgs(op);
+            var e = new FileOperationEventArgs();
             if (config.PluginsEnabled)
             {
                 foreach (var plugin in config.Plugins.Items)
@@ -410,11 +406,11 @@ namespace TouchSocket.Rpc.TouchRpc
             public readonly TaskCompletionSource<bool> Ready = new TaskCompletionSource<bool>();
             public readonly TaskCompletionSource<Result> Result = new TaskCompletionSource<Result>();
 
-            public void End(ResultCode code, string message)
+            public void End(ResultCode code)
             {
                 Stream?.Dispose();
                 Ready.TrySetResult(false);
-                Result.TrySetResult(new Result(code, message));
+                Result.TrySetResult(new Result(code));
             }
         }
     }

@@ -66,15 +66,12 @@ namespace TouchSocket.Core
 
     public sealed class Result
     {
-        public Result(ResultCode resultCode, string message)
+        public Result(ResultCode resultCode)
         {
             ResultCode = resultCode;
-            Message = message ?? "";
         }
 
         public ResultCode ResultCode { get; }
-
-        public string Message { get; }
     }
 
     public class TouchSocketEventArgs : EventArgs
@@ -141,10 +138,6 @@ namespace TouchSocket.Core
     public static class TouchSocketMessages
     {
         public const string VerifyTokenRefused = "The verify token was refused.";
-        public const string OperationRefused = "The file operation was not permitted.";
-        public const string TargetNotFound = "No client has that ID.";
-        public const string NotConnected = "Not connected.";
         public const string Disconnected = "The connection was closed.";
-        public const string Canceled = "The transfer was canceled.";
     }
 }

@@ -40,11 +40,5 @@ namespace TouchSocket.Sockets
 
     public class DisconnectEventArgs : Core.TouchSocketEventArgs
     {
-        public DisconnectEventArgs(string message)
-        {
-            Message = message;
-        }
-
-        public string Message { get; }
     }
 }

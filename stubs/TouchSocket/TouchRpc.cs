@@ -22,7 +22,7 @@ namespace TouchSocket.Rpc.TouchRpc
     public class FileOperator
     {
         private volatile bool isEnd;
-        private volatile Result result = new Result(ResultCode.Default, "");
+        private volatile Result result = new Result(ResultCode.Default);
 
         public string ResourcePath { get; set; }
 
@@ -61,16 +61,6 @@ namespace TouchSocket.Rpc.TouchRpc
 
     public class FileOperationEventArgs : TouchSocketEventArgs
     {
-        public FileOperationEventArgs(FileOperator fileOperator)
-        {
-            FileOperator = fileOperator;
-        }
-
-        /// <summary>
-        /// On the side that reads: ResourcePath is set; on the side that writes: SavePath and Flags.
-        /// </summary>
-        public FileOperator FileOperator { get; }
-
         /// <summary>
         /// False unless a plugin permits the operation.
         /// </summary>
@@ -168,7 +158,7 @@ namespace TouchSocket.Rpc.TouchRpc
                 client.Channel.Closed = () =>
                 {
                     clients.TryRemove(client.ID, out _);
-                    Disconnected?.Invoke(client, new DisconnectEventArgs(TouchSocketMessages.Disconnected));
+                    Disconnected?.Invoke(client, new DisconnectEventArgs());
                 };
                 clients[client.ID] = client;
                 client.Channel.Send(FrameKind.Welcome, 0, "", w => w.Write(client.ID));
@@ -224,13 +214,13 @@ namespace TouchSocket.Rpc.TouchRpc
             }
             if (!sent && frame.Kind >= FrameKind.PushRequest && frame.Kind < FrameKind.Cancel)
             {
-                Channel.Answer(frame, ResultCode.Error, TouchSocketMessages.TargetNotFound);
+                Channel.Answer(frame, ResultCode.Error);
             }
             return true;
         }
     }
 
-    public class TcpTouchRpcClient : ITcpClientBase, IDisposable
+    public class TcpTouchRpcClient : ITcpClientBase
     {
         private TouchSocketConfig config = new TouchSocketConfig();
         private Channel channel;
@@ -264,7 +254,7 @@ namespace TouchSocket.Rpc.TouchRpc
                 }
                 tcp.ReceiveTimeout = 0;
                 ID = answer.Reader().ReadString();
-                connecting.Closed = () => Disconnected?.Invoke(this, new DisconnectEventArgs(TouchSocketMessages.Disconnected));
+                connecting.Closed = () => Disconnected?.Invoke(this, new DisconnectEventArgs());
                 channel = connecting;
                 channel.Start();
             }
@@ -276,8 +266,6 @@ namespace TouchSocket.Rpc.TouchRpc
         }
 
         public void Close() => channel?.Close();
-
-        public void Dispose() => Close();
 
         /// <summary>
         /// Sends the local ResourcePath to be saved at SavePath on the service, or on the client with targetId.
@@ -295,7 +283,7 @@ namespace TouchSocket.Rpc.TouchRpc
 
         private static Task<Result> NotConnected(FileOperator fileOperator)
         {
-            return Task.FromResult(fileOperator.Finish(new Result(ResultCode.Error, TouchSocketMessages.NotConnected)));
+            return Task.FromResult(fileOperator.Finish(new Result(ResultCode.Error)));
         }
     }
 }

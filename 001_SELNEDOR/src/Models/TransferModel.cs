@@ -23,19 +23,21 @@ namespace SELNEDOR.Models
         private FileOperator fileOperator;
         [ObservableProperty]
         private TransferType transferType;
-        [ObservableProperty]
-        private double progress;
 
         /// <summary>
-        /// Copies FileOperator.Progress into Progress every 100 ms until the transfer ends, then once more.
+        /// Read through to FileOperator.Progress, so it is never behind the transfer's end.
+        /// </summary>
+        public double Progress => FileOperator.Progress;
+
+        /// <summary>
+        /// Raises the change of Progress every 100 ms until the transfer ends, then once more.
         /// </summary>
         public void Start()
         {
             LoopAction.CreateLoopAction(-1, 100, loop =>
             {
-                // IsEnd is read first: it is set after the final Progress, so that one is not missed.
                 bool end = FileOperator.IsEnd;
-                Progress = FileOperator.Progress;
+                OnPropertyChanged(nameof(Progress));
                 if (end)
                 {
                     loop.Dispose();

@@ -13,7 +13,7 @@ namespace SELNEDOR.Utils
         /// </summary>
         public static void CloseProcess(int port)
         {
-            var startInfo = new ProcessStartInfo("netstat", "-ano -p TCP")
+            var startInfo = new ProcessStartInfo("netstat", "-ano")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

@@ -105,7 +105,7 @@ namespace SELNEDOR.ViewModels
                             int id = Int32.Parse(count) + 1;
                             MSSQLHelper.GetSingle("insert into [dbo].[SELNEDOR_Identify] ([getDeviceSN],[deviceId] ,[time]) values ('" + EscapeSql(DiskSN) + "' ,'" + id.ToString() + "','" + time + "') ");
                             string domain = "A";
-                            string API_ip = Http.HttpGet("http://203.0.113.10:5050/api/auth?identity=" + id.ToString() + "&request_domain=" + domain + "&request_ip=" + ip_me + "&accept_domain=" + domain + "&accept_ip=" + remote_ip + " ");
+                            string API_ip = Http.HttpGet("http://" + Properties.Settings.Default.server + ":5050/api/auth?identity=" + id.ToString() + "&request_domain=" + domain + "&request_ip=" + ip_me + "&accept_domain=" + domain + "&accept_ip=" + remote_ip + " ");
                             JObject json = (JObject)JToken.Parse(API_ip);
                             var sign = json["data"]["sign"];
                             var pcr = json["data"]["pcr"];
@@ -131,13 +131,13 @@ namespace SELNEDOR.ViewModels
 
                             try
                             {
-                                object t1 = Http.HttpPost("http://203.0.113.10:9000/addRz", jsonaddRz);
+                                object t1 = Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
                             }
                             catch (Exception e)
                             {
 
                             }
-                            string queryRzByIdStr = Http.HttpGet("http://203.0.113.10:9000/queryRzById/" + id.ToString());
+                            string queryRzByIdStr = Http.HttpGet("http://" + Properties.Settings.Default.server + ":9000/queryRzById/" + id.ToString());
                             JObject queryRzByIdjson = (JObject)JToken.Parse(queryRzByIdStr);
                             var signs = queryRzByIdjson["Sign"];
                             var pcrs = queryRzByIdjson["Pcr"];
@@ -164,7 +164,7 @@ namespace SELNEDOR.ViewModels
                             });
                             soupcr = pcrs.ToString();
                             identifyregister = json1;
-                            string IsRZ = Http.HttpPost("http://203.0.113.10:5050/api/register", json1);
+                            string IsRZ = Http.HttpPost("http://" + Properties.Settings.Default.server + ":5050/api/register", json1);
                             JObject jsonIsRZ = (JObject)JToken.Parse(IsRZ);
                             var valids = jsonIsRZ["data"]["valid"];
                             regvalue = valids.ToString();
@@ -182,7 +182,7 @@ namespace SELNEDOR.ViewModels
                             string id = MSSQLHelper.GetSingle("SELECT  [deviceId] FROM [dbo].[SELNEDOR_Identify] where [getDeviceSN]='" + EscapeSql(DiskSN) + "'").ToString();
                             string domain = "A";
 
-                            string API_ip = Http.HttpGet("http://203.0.113.10:5050/api/auth?identity=" + id + "&request_domain=" + domain + "&request_ip=" + ip_me + "&accept_domain=" + domain + "&accept_ip=" + remote_ip + " ");
+                            string API_ip = Http.HttpGet("http://" + Properties.Settings.Default.server + ":5050/api/auth?identity=" + id + "&request_domain=" + domain + "&request_ip=" + ip_me + "&accept_domain=" + domain + "&accept_ip=" + remote_ip + " ");
                             
                             JObject json = (JObject)JToken.Parse(API_ip);
                             var sign = json["data"]["sign"];
@@ -209,14 +209,14 @@ namespace SELNEDOR.ViewModels
 
                             try
                             {
-                                object t1 = Http.HttpPost("http://203.0.113.10:9000/addRz", jsonaddRz);
+                                object t1 = Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
                             }
                             catch (Exception e)
                             {
 
                             }
 
-                            string queryRzByIdStr = Http.HttpGet("http://203.0.113.10:9000/queryRzById/" + id);
+                            string queryRzByIdStr = Http.HttpGet("http://" + Properties.Settings.Default.server + ":9000/queryRzById/" + id);
                             JObject queryRzByIdjson = (JObject)JToken.Parse(queryRzByIdStr);
                             var signs = queryRzByIdjson["Sign"];
                             var pcrs = queryRzByIdjson["Pcr"];
@@ -243,7 +243,7 @@ namespace SELNEDOR.ViewModels
                             });
                             soupcr = pcrs.ToString();
                             identifyregister = json1;
-                            string IsRZ = Http.HttpPost("http://203.0.113.10:5050/api/register", json1);
+                            string IsRZ = Http.HttpPost("http://" + Properties.Settings.Default.server + ":5050/api/register", json1);
                             JObject jsonIsRZ = (JObject)JToken.Parse(IsRZ);
                             var valids = jsonIsRZ["data"]["valid"];
                             regvalue = valids.ToString();
@@ -335,7 +335,7 @@ namespace SELNEDOR.ViewModels
                                 }
                                 if ((i / 100 == 0.90 & a))
                                 {
-                                    string IsPCR = Http.HttpPost("http://203.0.113.10:5050/api/auth", identifyregister);
+                                    string IsPCR = Http.HttpPost("http://" + Properties.Settings.Default.server + ":5050/api/auth", identifyregister);
                                     JObject jsonIsPCR = (JObject)JToken.Parse(IsPCR);
                                     var valids = jsonIsPCR["data"]["valid"];
                                     string valid = valids.ToString();

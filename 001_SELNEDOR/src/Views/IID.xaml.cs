@@ -100,7 +100,7 @@ namespace SELNEDOR.Views
         public void CombinedDialogOpenedEventHandlerStart(object sender, DialogOpenedEventArgs eventArgs)
         {
             CombinedCalendarStart.SelectedDate =
-                ((IIDViewModel)DataContext).Pickers.Date;
+                ((IIDViewModel)DataContext).Pickers.Date.Date;
             CombinedClockStart.Time =
                 ((IIDViewModel)DataContext).Pickers
                 .Time;
@@ -123,7 +123,7 @@ namespace SELNEDOR.Views
         public void CombinedDialogOpenedEventHandlerEnd(object sender, DialogOpenedEventArgs eventArgs)
         {
             CombinedCalendarEnd.SelectedDate =
-                ((IIDViewModel)DataContext).Pickers.Rq;
+                ((IIDViewModel)DataContext).Pickers.Rq.Date;
             CombinedClockEnd.Time =
                 ((IIDViewModel)DataContext).Pickers
                 .Sj;

@@ -225,5 +225,29 @@ namespace SolvoDex.Properties {
                 this["loginlogo"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("203.0.113.10")]
+        public string server {
+            get {
+                return ((string)(this["server"]));
+            }
+            set {
+                this["server"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("172.16.202.20,172.16.202.43,172.16.202.135")]
+        public string hosts {
+            get {
+                return ((string)(this["hosts"]));
+            }
+            set {
+                this["hosts"] = value;
+            }
+        }
     }
 }

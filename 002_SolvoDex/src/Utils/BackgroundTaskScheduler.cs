@@ -23,7 +23,7 @@ namespace SolvoDex.Utils
         //每20s分析前6小时内发送的数据
         private void ExecuteAnalyzeTask(object? state)
         {
-            string url = "http://203.0.113.10:5002/"; // IAD分析模型接口
+            string url = "http://" + Properties.Settings.Default.server + ":5002/"; // IAD分析模型接口
                                                          // 创建 POST 请求参数
             DateTime time = DateTime.Now;
             var parameters = new Dictionary<string, string>

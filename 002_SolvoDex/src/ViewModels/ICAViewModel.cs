@@ -281,7 +281,7 @@ public partial class ICAViewModel : ObservableObject
         //记录用户行为
         GlobalValue.BehaviorLogList.Add(new BehaviorLog { Behavior_Time = DateTime.Now, Analyse_Server = 1 });
 
-        Uri serverUri = new("http://203.0.113.10:5002/");
+        Uri serverUri = new("http://" + Properties.Settings.Default.server + ":5002/");
         var parameters = new Dictionary<string, string>
         {
             { "beginTime", Pickers.Time.ToString() },

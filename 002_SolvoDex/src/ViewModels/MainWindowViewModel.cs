@@ -33,9 +33,7 @@ namespace SolvoDex.ViewModels
             WindowWidth = 1100;
 
             GlobalValue.ipList.Clear();
-            GlobalValue.ipList.Add("172.16.202.20");
-            GlobalValue.ipList.Add("172.16.202.43");
-            GlobalValue.ipList.Add("172.16.202.135");
+            GlobalValue.ipList.AddRange(Properties.Settings.Default.hosts.Split(','));
             if (!GlobalValue.ipList.Contains(IPhelp.getLocalIPAddressWithNetworkInterface()))
                 GlobalValue.ipList.Add(IPhelp.getLocalIPAddressWithNetworkInterface());
         }

@@ -79,7 +79,7 @@ namespace SolvoDex.Views
         /// </summary>
         public void CombinedDialogOpenedEventHandlerStart(object sender, MaterialDesignThemes.Wpf.DialogOpenedEventArgs eventArgs)
         {
-            CombinedCalendarStart.SelectedDate = ((ICAViewModel)DataContext).Pickers.Date;
+            CombinedCalendarStart.SelectedDate = ((ICAViewModel)DataContext).Pickers.Date.Date;
             CombinedClockStart.Time = ((ICAViewModel)DataContext).Pickers.Time;
         }
 
@@ -105,7 +105,7 @@ namespace SolvoDex.Views
         /// </summary>
         public void CombinedDialogOpenedEventHandlerEnd(object sender, MaterialDesignThemes.Wpf.DialogOpenedEventArgs eventArgs)
         {
-            CombinedCalendarEnd.SelectedDate = ((ICAViewModel)DataContext).Pickers.Rq;
+            CombinedCalendarEnd.SelectedDate = ((ICAViewModel)DataContext).Pickers.Rq.Date;
             CombinedClockEnd.Time = ((ICAViewModel)DataContext).Pickers.Sj;
         }
 

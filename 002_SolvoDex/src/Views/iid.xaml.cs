@@ -82,7 +82,7 @@ namespace SolvoDex.Views
         {
             // Date feeds the calendar and Time feeds the clock. The closing handler writes one
             // combined value to both.
-            CombinedCalendarStart.SelectedDate = ((IIDViewModel)DataContext).Pickers.Date;
+            CombinedCalendarStart.SelectedDate = ((IIDViewModel)DataContext).Pickers.Date.Date;
             CombinedClockStart.Time = ((IIDViewModel)DataContext).Pickers.Time;
         }
 
@@ -110,7 +110,7 @@ namespace SolvoDex.Views
         {
             // The end dialog uses Rq for the calendar and Sj for the clock, the same way the start
             // dialog uses Date and Time.
-            CombinedCalendarEnd.SelectedDate = ((IIDViewModel)DataContext).Pickers.Rq;
+            CombinedCalendarEnd.SelectedDate = ((IIDViewModel)DataContext).Pickers.Rq.Date;
             CombinedClockEnd.Time = ((IIDViewModel)DataContext).Pickers.Sj;
         }
 
