@@ -73,6 +73,15 @@ namespace Tests
             Assert.True(done());
         }
 
+        public static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         public static bool Shown(string text)
         {
             return System.Windows.MessageBox.Shown.Contains(text);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using SELNEDOR.Utils;
@@ -14,7 +13,7 @@ namespace Tests
     public class HttpRequestTests : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
-        private readonly string url = $"http://127.0.0.1:{FreePort()}/";
+        private readonly string url = $"http://127.0.0.1:{Setup.FreePort()}/";
 
         public HttpRequestTests()
         {
@@ -47,21 +46,12 @@ namespace Tests
             }
         }
 
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         [Fact]
         public void GetReturnsTheBodyAlsoOnAnErrorStatusAndErrorWhereNobodyAnswers()
         {
             Assert.Equal("GET", (string)JObject.Parse(HttpRequest.GET(url + "1/"))["data"]["method"]);
             Assert.Equal("server failed", HttpRequest.GET(url + "fail"));
-            Assert.Equal("error", HttpRequest.GET($"http://127.0.0.1:{FreePort()}/1/"));
+            Assert.Equal("error", HttpRequest.GET($"http://127.0.0.1:{Setup.FreePort()}/1/"));
         }
 
         [Fact]

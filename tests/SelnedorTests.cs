@@ -15,7 +15,7 @@ namespace Tests
     {
         private static readonly string Local = IPhelp.getLocalIPAddressWithNetworkInterface();
         private readonly DateTime now = DateTime.Now;
-        private readonly int port = FreePort();
+        private readonly int port = Setup.FreePort();
 
         /// <summary>
         /// Ids 1..28 are this machine's records of the last hour (1 the oldest), 29 another host's,
@@ -178,15 +178,6 @@ namespace Tests
             Assert.Equal(SELNEDOR.Properties.Settings.Default.version, DBhelp.Getdt(sql).Rows[0]["version"]);
             Run($"INSERT INTO INSGversion VALUES ('1.10.0', '{At(now)}')");
             Assert.Equal("1.10.0", DBhelp.Getdt(sql).Rows[0]["version"]);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int free = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return free;
         }
     }
 }
