@@ -15,24 +15,36 @@ namespace Tests
     /// <summary>
     /// The file server that ServiceViewModel starts, and three SELNEDOR clients that Connection attested
     /// through stubs/Services and connected to it. The attestation takes about 100 s, so they connect
-    /// once, together, for all the client tests.
+    /// once, together, for all the client tests. Beside them, on a database of their own where this
+    /// device has another ID, two clients fail: Overtaken's registration is replaced by Refused's for
+    /// another address, so its integrity check fails, and Refused passes it but finds no server there.
     /// </summary>
     public sealed class Connected : IDisposable
     {
-        private readonly string file = Database.NewFile(Guid.NewGuid() + ".db");
+        private readonly string file = Database.NewFile(Guid.NewGuid() + ".db"), other = Database.NewFile(Guid.NewGuid() + ".db");
         public readonly string Dir = Directory.CreateTempSubdirectory("transfer").FullName;
         public readonly ServiceViewModel Server = new ServiceViewModel { dispatcher = new Dispatcher(), service = new Service() };
         public readonly ClientViewModel First = Client(), Second = Client(), Third = Client();
+        public readonly ClientViewModel Overtaken = Client(), Refused = new ClientViewModel { IP = "127.0.0.1", IPPort = Setup.FreePort().ToString() };
 
         public Connected()
         {
-            Database.Use(file, "SELNEDOR.sql");
+            Database.Use(other, "SELNEDOR.sql");
+            Assert.True(DBhelp.SaveSql("INSERT INTO SELNEDOR_Identify VALUES ('another device', 50, '2100-01-01 00:00:00')"));
             Setup.Services();
             Server.OpenServiceCommand.Execute(null);
+            var failing = new[] { Overtaken, Refused }.Select(client =>
+            {
+                var connecting = client.ConnectionCommand.ExecuteAsync(null);
+                Setup.Wait(() => client.RunMessageBox.Contains("开始身份认证"));
+                return connecting;
+            }).ToArray();
+
+            Database.Use(file, "SELNEDOR.sql");
             var first = First.ConnectionCommand.ExecuteAsync(null);
             // The others take Connection's branch for a registered device, once the first has registered this one.
             Setup.Wait(() => Convert.ToInt32(MSSQLHelper.GetSingle("SELECT COUNT(1) FROM SELNEDOR_Identify")) == 2);
-            Task.WaitAll(first, Second.ConnectionCommand.ExecuteAsync(null), Third.ConnectionCommand.ExecuteAsync(null));
+            Task.WaitAll(failing.Append(first).Append(Second.ConnectionCommand.ExecuteAsync(null)).Append(Third.ConnectionCommand.ExecuteAsync(null)).ToArray());
         }
 
         private static ClientViewModel Client()
@@ -55,6 +67,7 @@ namespace Tests
             Server.OpenServiceCommand.Execute(null);
             Directory.Delete(Dir, true);
             File.Delete(file);
+            File.Delete(other);
         }
     }
 
@@ -89,6 +102,19 @@ namespace Tests
                 Assert.Contains("完整性度量校验成功", each.RunMessageBox);
                 Assert.True(connected.Listed(each));
             }
+        }
+
+        [Fact]
+        public void AFailedIntegrityCheckOrConnectLetsTheUserTryAgain()
+        {
+            Assert.Contains("完整性度量校验失败", connected.Overtaken.RunMessageBox);
+            Assert.Equal("认证失败！", connected.Overtaken.ProgressLabel);
+            Assert.True(connected.Overtaken.IPEnable);
+
+            Assert.Contains("完整性度量校验成功", connected.Refused.RunMessageBox);
+            Assert.Equal("连接失败!", connected.Refused.ConnLabel);
+            Assert.False(connected.Refused.Flag);
+            Assert.True(connected.Refused.IPEnable);
         }
 
         [Fact]

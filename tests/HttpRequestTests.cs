@@ -52,6 +52,8 @@ namespace Tests
             Assert.Equal("GET", (string)JObject.Parse(HttpRequest.GET(url + "1/"))["data"]["method"]);
             Assert.Equal("server failed", HttpRequest.GET(url + "fail"));
             Assert.Equal("error", HttpRequest.GET($"http://127.0.0.1:{Setup.FreePort()}/1/"));
+            Assert.Equal("server failed", HttpRequest.POST(url + "fail", new Dictionary<string, string> { ["a"] = "1" }));
+            Assert.ThrowsAny<WebException>(() => HttpRequest.POST($"http://127.0.0.1:{Setup.FreePort()}/1/", null));
         }
 
         [Fact]
@@ -68,6 +70,7 @@ namespace Tests
 
             Assert.Equal("server failed", http.HttpPost(url + "fail", json));
             Assert.ThrowsAny<WebException>(() => http.HttpGet(url + "fail"));
+            Assert.ThrowsAny<WebException>(() => http.HttpPost($"http://127.0.0.1:{Setup.FreePort()}/api/register", json));
         }
 
         public void Dispose()

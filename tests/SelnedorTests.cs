@@ -121,8 +121,14 @@ namespace Tests
         {
             var model = Loaded();
             var item = new MenuItem { Uid = "1" };
+            var other = new TcpListener(IPAddress.Loopback, port);
+            other.Start();
+            model.StartPortCommand.Execute(item);
+            other.Stop();
+            Assert.Contains(System.Windows.MessageBox.Shown, text => text.StartsWith("端口" + port + "打开失败"));
 
             model.StartPortCommand.Execute(item);
+            Assert.True(Setup.Shown("端口" + port + "打开成功"));
             using (var client = new TcpClient())
             {
                 client.Connect(IPAddress.Loopback, port);

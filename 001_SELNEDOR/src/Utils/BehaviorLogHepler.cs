@@ -6,8 +6,8 @@ namespace SELNEDOR.Utils
     public class BehaviorLogHepler
     {
         /// <summary>
-        /// Sends every entry of BehaviorLogList as one multi-row INSERT. The list is left unchanged
-        /// here.
+        /// Sends every entry of BehaviorLogList as multi-row INSERTs of at most 1000 rows each, the
+        /// most that SQL Server takes in one VALUES list. The list is left unchanged here.
         /// </summary>
         public static void UploadData()
         {
@@ -19,8 +19,16 @@ namespace SELNEDOR.Utils
             string sql = $"INSERT INTO BehaviorLog (Search_Client, Rgbz_Client, Port_Client, Detect_Client, Rz_Client, Connection_Client, " +
                 $"Disconnection_Client, Send_Client, Recevie_Client,CancelTransfer_Client, Search_Server, Rgbz_Server, Detect_Server, " +
                 $"Analyse_Server, ICAGo_DataV_Server, MwGo_DataV_Server, OpenService_Server, CloseService_Server, Behavior_Time) VALUES ";
+            string insert = sql;
+            int rows = 0;
             foreach (var item in GlobalValue.BehaviorLogList)
             {
+                if (rows > 0 && rows % 1000 == 0)
+                {
+                    DBhelp.SaveSql(sql.Substring(0, sql.Length - 1));
+                    sql = insert;
+                }
+                rows++;
                 sql += $"({item.Search_Client},{item.Rgbz_Client},{item.Port_Client},{item.Detect_Client},{item.Rz_Client},{item.Connection_Client}," +
                     $"{item.Disconnection_Client},{item.Send_Client},{item.Recevie_Client},{item.CancelTransfer_Client},{item.Search_Server},{item.Rgbz_Server},{item.Detect_Server}," +
                     $"{item.Analyse_Server},{item.ICAGo_DataV_Server},{item.MwGo_DataV_Server},{item.OpenService_Server},{item.CloseService_Server},"+

@@ -53,8 +53,8 @@ namespace SELNEDOR.Utils
             }
             catch (Exception)
             {
-                writer = null;
                 Console.Write("连接服务器失败!");
+                throw;
             }
             //将请求参数写入流
             writer.Write(payload, 0, payload.Length);
@@ -66,10 +66,10 @@ namespace SELNEDOR.Utils
                 response = (HttpWebResponse)request.GetResponse();
 
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 // Error statuses still carry a response, so the server's error body is returned
-                // like a normal one.
+                // like a normal one. A failure with no response is thrown to the caller.
                 response = ex.Response as HttpWebResponse;
             }
 
@@ -108,6 +108,7 @@ namespace SELNEDOR.Utils
             {
                 StreamReader reader = new StreamReader(rsp.GetResponseStream(), Encoding.UTF8);
                 string content = reader.ReadToEnd();
+                rsp.Close();
                 return content;
 
             }
@@ -162,13 +163,14 @@ namespace SELNEDOR.Utils
             {
                 rsp = (HttpWebResponse)req.GetResponse();
             }
-            catch (WebException ex)
+            catch (WebException ex) when (ex.Response != null)
             {
                 rsp = (HttpWebResponse)ex.Response;
             }
 
             StreamReader reader = new StreamReader(rsp.GetResponseStream(), Encoding.UTF8);
             string content = reader.ReadToEnd();
+            rsp.Close();
             return content;
         }
     }

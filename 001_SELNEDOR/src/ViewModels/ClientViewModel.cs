@@ -133,9 +133,9 @@ namespace SELNEDOR.ViewModels
                             {
                                 object t1 = Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
-
+                                throw;
                             }
                             string queryRzByIdStr = Http.HttpGet("http://" + Properties.Settings.Default.server + ":9000/queryRzById/" + id.ToString());
                             JObject queryRzByIdjson = (JObject)JToken.Parse(queryRzByIdStr);
@@ -211,9 +211,9 @@ namespace SELNEDOR.ViewModels
                             {
                                 object t1 = Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
-
+                                throw;
                             }
 
                             string queryRzByIdStr = Http.HttpGet("http://" + Properties.Settings.Default.server + ":9000/queryRzById/" + id);
@@ -335,10 +335,19 @@ namespace SELNEDOR.ViewModels
                                 }
                                 if ((i / 100 == 0.90 & a))
                                 {
-                                    string IsPCR = Http.HttpPost("http://" + Properties.Settings.Default.server + ":5050/api/auth", identifyregister);
-                                    JObject jsonIsPCR = (JObject)JToken.Parse(IsPCR);
-                                    var valids = jsonIsPCR["data"]["valid"];
-                                    string valid = valids.ToString();
+                                    string valid;
+                                    try
+                                    {
+                                        string IsPCR = Http.HttpPost("http://" + Properties.Settings.Default.server + ":5050/api/auth", identifyregister);
+                                        JObject jsonIsPCR = (JObject)JToken.Parse(IsPCR);
+                                        var valids = jsonIsPCR["data"]["valid"];
+                                        valid = valids.ToString();
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        ShowMsg(ex.Message);
+                                        valid = "False";
+                                    }
                                     if (valid.Equals("True") )
                                     {
                                         ShowMsg("完整性度量校验成功                                                               " + System.DateTime.Now.ToString());
@@ -351,6 +360,7 @@ namespace SELNEDOR.ViewModels
 
                                         a = false;
                                         ProgressLabel = "认证失败！";
+                                        IPEnable = true;
                                         return;
                                     }
 
@@ -423,6 +433,8 @@ namespace SELNEDOR.ViewModels
                                 ShowMsg(ex.Message);
                                 ConnLabel = "连接失败!";
                                 regFlag = false;
+                                Flag = false;
+                                fileClient.Close();
                                 IPEnable = true;
                             }
                         }

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -298,8 +299,17 @@ namespace SELNEDOR.ViewModels
             else
             {
                 System.Net.Sockets.TcpListener tcpListener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse("127.0.0.1"), int.Parse(port));
+                // The port is tracked only once it is bound, so a port in use can be opened again later.
+                try
+                {
+                    tcpListener.Start();
+                }
+                catch (System.Net.Sockets.SocketException ex)
+                {
+                    MessageBox.Show("端口" + port + "打开失败：" + ex.Message, "提示");
+                    return;
+                }
                 IPPorts.Add(port, tcpListener);
-                tcpListener.Start();
                 GlobalValue.BehaviorLogList.Add(new BehaviorLog() { Behavior_Time = DateTime.Now, Port_Client = 1 });
                 MessageBox.Show("端口" + port + "打开成功");
 
@@ -373,7 +383,11 @@ namespace SELNEDOR.ViewModels
                 }
                 // The message is shown only when no TCP row ended with the port.
                 if (!closed)
+                {
                     MessageBox.Show(port + "端口未开启", "提示");
+                    proc.StandardInput.WriteLine("exit");
+                }
+                proc.Dispose();
             }
             GlobalValue.BehaviorLogList.Add(new BehaviorLog() { Behavior_Time = DateTime.Now, Port_Client = 0 });
         }
@@ -385,6 +399,7 @@ namespace SELNEDOR.ViewModels
         /// <summary>
         /// 列表分页方法
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void UpdatePage(int pageNum)
         {
             int temp = pageNum;
@@ -399,7 +414,10 @@ namespace SELNEDOR.ViewModels
         }
         /// <summary>
         /// 获取数据
+        /// One load or page change runs at a time: the startup load, a search and a detection reload
+        /// run on other threads.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void LoadData()
         {
             ShowLoading = "Visible";

@@ -54,20 +54,20 @@ namespace SELNEDOR.Views
             string[] oneArr = ver.Split('.');
             string[] copies = db_ver.Split('.');
             // Parts are compared as integers, so "1.10.0" ranks above "1.9.0". Each part has its
-            // own Convert.ToInt32 call.
+            // own Convert.ToInt32 call, and counts only when the parts before it are equal.
             if (Convert.ToInt32(copies[0]) > Convert.ToInt32(oneArr[0]))
             {
                 MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
-            if (Convert.ToInt32(copies[1]) > Convert.ToInt32(oneArr[1]))
+            if (Convert.ToInt32(copies[0]) == Convert.ToInt32(oneArr[0]) && Convert.ToInt32(copies[1]) > Convert.ToInt32(oneArr[1]))
             {
                 MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
-            if (Convert.ToInt32(copies[2]) > Convert.ToInt32(oneArr[2]))
+            if (Convert.ToInt32(copies[0]) == Convert.ToInt32(oneArr[0]) && Convert.ToInt32(copies[1]) == Convert.ToInt32(oneArr[1]) && Convert.ToInt32(copies[2]) > Convert.ToInt32(oneArr[2]))
             {
                 MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
