@@ -1,7 +1,11 @@
 using System.Windows.Controls;
+using System.Windows.Threading;
 using SolvoDex.Common;
 using SolvoDex.Utils;
 using SolvoDex.ViewModels;
+using TouchSocket.Core;
+using TouchSocket.Rpc.TouchRpc;
+using TouchSocket.Sockets;
 using Xunit;
 
 namespace Tests
@@ -23,7 +27,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IidListsEveryHostsRecordsAndStoresALabel()
+        public async Task IidListsEveryHostsRecordsAndStoresALabel()
         {
             Run("INSERT INTO IID_DataTraffic VALUES " +
                 $"(1, 'TCP', '10.0.0.5', '10.0.0.9', 'x', '{At(now.AddHours(-3))}', 1, -1)," +
@@ -37,6 +41,22 @@ namespace Tests
 
             model.RgbzChangedCommand.Execute(new ComboBox { SelectedItem = new ComboBoxItem { Uid = "2", Content = "正常" } });
             Assert.Equal(1L, MSSQLHelper.GetSingle("SELECT rgjc_Answer FROM IID_DataTraffic WHERE Id = 2"));
+
+            DBhelp.constr = "Data Source=" + NewFile(Guid.NewGuid() + "/none.db");
+            await model.SearchCommand.ExecuteAsync(null);
+            Assert.Contains(System.Windows.MessageBox.Shown, text => text.StartsWith("查询数据失败："));
+        }
+
+        [Fact]
+        public void DetectionReportsAHostThatDoesNotAnswer()
+        {
+            // In place of this machine's address, a listed host that does not answer.
+            GlobalValue.ipList[1] = "127.0.0.1:" + Setup.FreePort() + "/";
+            var model = new IIDViewModel();
+
+            model.DetectionCommand.Execute(null);
+
+            Setup.Wait(() => Setup.Shown("检测失败，请检查网络问题！"));
         }
 
         /// <summary>
@@ -78,6 +98,10 @@ namespace Tests
             Assert.Equal(5, model.AnalyzeResult.Distinct().Count());
             Assert.All(model.AnalyzeResult, field => Assert.False(string.IsNullOrEmpty(field)));
             Assert.True(Setup.Shown("分析完毕"));
+
+            SolvoDex.Properties.Settings.Default.server = "127.0.0.1:" + Setup.FreePort() + "/";
+            await model.AnalyzeCommand.ExecuteAsync(null);
+            Assert.Contains(System.Windows.MessageBox.Shown, text => text.StartsWith("分析失败："));
         }
 
         [Fact]
@@ -104,11 +128,31 @@ namespace Tests
         }
 
         [Fact]
+        public void FileServiceTakesTheVerifyTokenOfItsSetting()
+        {
+            SolvoDex.Properties.Settings.Default.verifytoken = "Changed";
+            var server = new ServiceViewModel { dispatcher = new Dispatcher(), service = new SolvoDex.Views.Service() };
+            server.OpenServiceCommand.Execute(null);
+            try
+            {
+                var client = new TcpTouchRpcClient();
+                client.Setup(new TouchSocketConfig().SetRemoteIPHost(new IPHost("127.0.0.1:7789")).SetVerifyToken("Changed"));
+                client.Connect(5000);
+                client.Close();
+            }
+            finally
+            {
+                server.OpenServiceCommand.Execute(null);
+                SolvoDex.Properties.Settings.Default.verifytoken = "FileService";
+            }
+        }
+
+        [Fact]
         public void DBhelpErrorPaths()
         {
             Assert.False(DBhelp.SaveSql("INSERT INTO NoSuchTable VALUES (1)"));
             Assert.ThrowsAny<Exception>(() => DBhelp.Getdt("SELECT * FROM NoSuchTable"));
-            Assert.Empty(DBhelp.Getds("SELECT * FROM NoSuchTable").Tables);
+            Assert.ThrowsAny<Exception>(() => DBhelp.Getds("SELECT * FROM NoSuchTable"));
         }
     }
 }

@@ -28,14 +28,16 @@ namespace SolvoDex
         NotifyIcon notifyIcon;
 
         /// <summary>
-        /// CheckIIDPlugin can call Close before the tray icon and Exit handler are set up below.
+        /// When CheckIIDPlugin finds no capture driver it closes the window, and the constructor
+        /// stops before IID, the Exit handler and the tray icon are set up.
         /// </summary>
         public MainWindow()
         {
             InitializeComponent();
             DataContext = new MainWindowViewModel();
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            CheckIIDPlugin();
+            if (!CheckIIDPlugin())
+                return;
             InitIIDProcess();
             Application.Current.Exit += Current_Exit;
             InitIcon();
@@ -194,6 +196,8 @@ namespace SolvoDex
 
         private void ExitMenuItem_Click(object sender, EventArgs e)
         {
+            Properties.Settings.Default.settingcontrol = true;
+            Properties.Settings.Default.Save();
             Application.Current.Shutdown();
         }
 
@@ -236,7 +240,7 @@ namespace SolvoDex
             }
         }
 
-        private void CheckIIDPlugin()
+        private bool CheckIIDPlugin()
         {
             
             bool flag = false;
@@ -263,6 +267,7 @@ namespace SolvoDex
                 process.Start();
                 Close();
             }
+            return flag;
         }
        
         private void InitIIDProcess()

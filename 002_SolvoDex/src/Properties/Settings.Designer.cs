@@ -249,5 +249,17 @@ namespace SolvoDex.Properties {
                 this["hosts"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("FileService")]
+        public string verifytoken {
+            get {
+                return ((string)(this["verifytoken"]));
+            }
+            set {
+                this["verifytoken"] = value;
+            }
+        }
     }
 }

@@ -28,8 +28,8 @@ namespace SolvoDex.Utils
             DateTime time = DateTime.Now;
             var parameters = new Dictionary<string, string>
             {
-                { "beginTime", time.AddHours(-6).ToString("yyyy-MM-dd HH：mm：ss：ffff") },
-                { "endTime", time.ToString("yyyy-MM-dd HH：mm：ss：ffff") } 
+                { "beginTime", time.AddHours(-6).ToString("yyyy-MM-dd HH:mm:ss") },
+                { "endTime", time.ToString("yyyy-MM-dd HH:mm:ss") } 
             };
             using (HttpClient client = new HttpClient())
             {
@@ -56,7 +56,7 @@ namespace SolvoDex.Utils
                         temArr.AddRange(json["value"].ToObject<List<string>>());
                         //取最大prediction[int,string]的值，得到结果
                         var max = temArr.Select((value, index) => new { Value = value, Index = index })
-                                     .OrderByDescending(item => item.Value)
+                                     .OrderByDescending(item => double.Parse(item.Value, System.Globalization.CultureInfo.InvariantCulture))
                                      .Take(5)
                                      .Select(item => item.Index);
                         foreach (var item in max)

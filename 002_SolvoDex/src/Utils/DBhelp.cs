@@ -32,6 +32,7 @@ namespace SolvoDex.Utils
                 conn.Dispose();
                 dataCommand.Dispose();
                 da.Dispose();
+                throw;
             }
 
             return ds;

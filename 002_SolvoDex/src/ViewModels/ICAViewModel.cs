@@ -84,7 +84,14 @@ public partial class ICAViewModel : ObservableObject
     {
         //记录用户行为
         GlobalValue.BehaviorLogList.Add(new BehaviorLog { Behavior_Time = DateTime.Now, Analyse_Server = 1});
-        await Task.Run(AnalyzeAction);
+        try
+        {
+            await Task.Run(AnalyzeAction);
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show("分析失败：" + ex.Message);
+        }
     }
 
     [RelayCommand]
@@ -294,8 +301,8 @@ public partial class ICAViewModel : ObservableObject
             // Blocking on Result is tolerable only because this method runs on a pool thread
             // through Task.Run.
             HttpResponseMessage response = client.PostAsync(serverUri, content).Result;
-            // A non-success HTTP status throws here, before the "code" check below, so "分析失败" is
-            // never shown for it.
+            // A non-success HTTP status throws here, before the "code" check below; Analyze shows
+            // it as "分析失败：" with the error.
             response.EnsureSuccessStatusCode();
             string responseBody = response.Content.ReadAsStringAsync().Result;
             //接收来自远程服务器的响应
@@ -344,7 +351,7 @@ public partial class ICAViewModel : ObservableObject
                         Value = value,
                         Index = index
                     })
-                    .OrderByDescending(item => item.Value)
+                    .OrderByDescending(item => double.Parse(item.Value, System.Globalization.CultureInfo.InvariantCulture))
                     // 只输出前五项最大的值
                     .Take(5)
                     .Select(item => item.Index);

@@ -13,6 +13,7 @@ using System.Data;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -61,9 +62,17 @@ namespace SolvoDex.ViewModels
         private async Task Search()
         {
             GlobalValue.BehaviorLogList.Add(new BehaviorLog { Behavior_Time = DateTime.Now, Search_Server = 1 });
-            await Task.Run(() => {                
-                LoadData();
-            });
+            try
+            {
+                await Task.Run(() => {                
+                    LoadData();
+                });
+            }
+            catch (Exception ex)
+            {
+                ShowLoading = "Hidden";
+                System.Windows.MessageBox.Show("查询数据失败：" + ex.Message);
+            }
         }
 
         /// <summary>
@@ -152,7 +161,7 @@ namespace SolvoDex.ViewModels
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show("检测完毕", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                    System.Windows.MessageBox.Show("检测失败，请检查网络问题！", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 // The end date moves to now before reloading, so the reload covers records up to
                 // the moment the checks finished.
@@ -222,6 +231,7 @@ namespace SolvoDex.ViewModels
         /// <summary>
         /// 加载数据方法
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void LoadData()
         {
             ShowLoading = "Visible";

@@ -50,7 +50,7 @@ namespace SolvoDex.ViewModels
                 //服务器配置
                 var config = new TouchSocketConfig()
                     .SetListenIPHosts(new IPHost[] { new IPHost(7789) })
-                    .SetVerifyToken("FileService")
+                    .SetVerifyToken(Properties.Settings.Default.verifytoken)
                     .UsePlugin()
                       .SetBufferLength(1024 * 1024 * 1)
                       //添加服务器插件
@@ -69,6 +69,7 @@ namespace SolvoDex.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    FileService.SafeDispose();
                     ShowMsg(ex.Message);
                 }
             }
@@ -111,7 +112,7 @@ namespace SolvoDex.ViewModels
         /// </summary>
         private void ShowMsg(string msg)
         {
-            LogsInfo = $"{msg}\r\n" + LogsInfo;
+            dispatcher.Invoke(() => LogsInfo = $"{msg}\r\n" + LogsInfo);
         }
         /// <summary>
         /// Unicode码转字符解码函数

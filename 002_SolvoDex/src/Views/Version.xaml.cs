@@ -56,13 +56,13 @@ namespace SolvoDex.Views
             }
             else
             {
-                if (Convert.ToInt32(vernowarry[1]) > Convert.ToInt32(verarry[1]))
+                if (Convert.ToInt32(vernowarry[0]) == Convert.ToInt32(verarry[0]) && Convert.ToInt32(vernowarry[1]) > Convert.ToInt32(verarry[1]))
                 {
                     MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
                 {
-                    if (Convert.ToInt32(vernowarry[2]) > Convert.ToInt32(verarry[2]))
+                    if (Convert.ToInt32(vernowarry[0]) == Convert.ToInt32(verarry[0]) && Convert.ToInt32(vernowarry[1]) == Convert.ToInt32(verarry[1]) && Convert.ToInt32(vernowarry[2]) > Convert.ToInt32(verarry[2]))
                     {
                         MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
