@@ -37,7 +37,7 @@ namespace Tests
         private static IIDViewModel Loaded()
         {
             var model = new IIDViewModel();
-            Setup.Wait(() => model.PageIndex == 1);
+            Setup.Wait(() => model.PageIndex == 1 && model.ShowLoading == "Hidden");
             return model;
         }
 

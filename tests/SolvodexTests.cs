@@ -35,7 +35,7 @@ namespace Tests
                 $"(3, 'TCP', '10.0.0.6', '10.0.0.7', 'x', '{At(now.AddHours(-2))}', 1, -1)," +
                 $"(4, 'TCP', '10.0.0.6', '10.0.0.7', 'x', '{At(now.AddDays(-3))}', 1, -1)");
             var model = new IIDViewModel();
-            Setup.Wait(() => model.PageIndex == 1);
+            Setup.Wait(() => model.PageIndex == 1 && model.ShowLoading == "Hidden");
 
             Assert.Equal(new[] { 2, 3, 1 }, model.ShowDataInfo.Select(row => row.Id));
 
@@ -80,7 +80,7 @@ namespace Tests
         {
             Packets();
             var model = new ICAViewModel();
-            Setup.Wait(() => model.PageIndex == 1);
+            Setup.Wait(() => model.PageIndex == 1 && model.ShowLoading == "Hidden");
 
             Assert.Equal(2, model.TotalPage);
             Assert.Equal(Enumerable.Range(3, 11).Reverse().Select(i => "p" + i), model.ShowDataInfo.Select(row => row.Src));

@@ -57,5 +57,17 @@ namespace SELNEDOR.Properties {
                 this["server"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("FileService")]
+        public string verifytoken {
+            get {
+                return ((string)(this["verifytoken"]));
+            }
+            set {
+                this["verifytoken"] = value;
+            }
+        }
     }
 }

@@ -389,7 +389,7 @@ namespace SELNEDOR.ViewModels
 
                             fileClient.Setup(new TouchSocketConfig()//加载配置
                                 .SetRemoteIPHost(new IPHost(remote_ip))
-                                .SetVerifyToken("FileService")//设置验证Token，此Token不同会无法连接。
+                                .SetVerifyToken(Properties.Settings.Default.verifytoken)//设置验证Token，此Token不同会无法连接。
                                 .SetBufferLength(1024 * 1024)//设置缓存为1m，用于接收数据
                                 .ConfigurePlugins(a =>
                                 {
