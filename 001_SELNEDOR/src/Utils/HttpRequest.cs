@@ -92,8 +92,7 @@ namespace SELNEDOR.Utils
             HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
 
             req.Method = "GET";
-            // -1 is Timeout.Infinite: the request waits with no time limit.
-            req.Timeout = -1;
+            req.Timeout = System.Threading.Timeout.Infinite;
             HttpWebResponse rsp;
 
             try
@@ -129,7 +128,7 @@ namespace SELNEDOR.Utils
         {
             HttpWebRequest req = WebRequest.Create(url) as HttpWebRequest;
             req.Method = "POST";
-            req.Timeout = -1;
+            req.Timeout = System.Threading.Timeout.Infinite;
             req.ContentType = "application/x-www-form-urlencoded";
             HttpWebResponse rsp;
             // With no parameters, no body is written and the POST goes out empty.

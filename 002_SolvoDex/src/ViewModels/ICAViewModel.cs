@@ -273,7 +273,7 @@ public partial class ICAViewModel : ObservableObject
         else
         {
             //按照每页11条记录计算出总页数
-            TotalPage = (int)Math.Ceiling(AllDataInfo.Count / 11.0);
+            TotalPage = (int)Math.Ceiling(AllDataInfo.Count / (double)PageSize);
             //用于展示的数据
             PageIndex = 1;
             UpdatePage(PageIndex);
