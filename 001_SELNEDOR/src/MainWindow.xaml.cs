@@ -33,9 +33,7 @@ namespace SELNEDOR
         /// </summary>
         private void Version_Click(object sender, RoutedEventArgs e)
         {
-            var font = Properties.Settings.Default.settingcontrol;
-
-            if (font == true)
+            if (Properties.Settings.Default.settingcontrol)
             {
                 Views.Version secondForm = new Views.Version();
                 secondForm.Owner = this;

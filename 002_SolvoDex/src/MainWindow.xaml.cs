@@ -57,9 +57,7 @@ namespace SolvoDex
         /// </summary>
         private void Theme_Click(object sender, RoutedEventArgs e)
         {
-            var font = Properties.Settings.Default.settingcontrol;
-            
-            if (font == true)
+            if (Properties.Settings.Default.settingcontrol)
             {
                 Views.Theme secondForm = new Views.Theme();
                 secondForm.Show();
@@ -111,9 +109,7 @@ namespace SolvoDex
 
         private void Version_Click(object sender, RoutedEventArgs e)
         {
-            var font = Properties.Settings.Default.settingcontrol;
-            
-            if (font == true)
+            if (Properties.Settings.Default.settingcontrol)
             {
                 Views.Version secondForm = new Views.Version();
                 secondForm.Show();
@@ -128,9 +124,7 @@ namespace SolvoDex
 
         private void Feedback_Click(object sender, RoutedEventArgs e)
         {
-            var font = Properties.Settings.Default.settingcontrol;
-
-            if (font == true)
+            if (Properties.Settings.Default.settingcontrol)
             {
                 Views.Feedback secondForm = new Views.Feedback();
                 secondForm.Show();

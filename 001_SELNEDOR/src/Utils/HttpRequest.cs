@@ -28,21 +28,18 @@ namespace SELNEDOR.Utils
         /// </summary>
         public  string HttpPost(String Url, string jsonParas)
         {
-            string strURL = Url;
             //创建一个HTTP请求  
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(strURL);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
             //Post请求方式  
             request.Method = "POST";
             //内容类型
             request.ContentType = "application/json";
 
-            string paraUrlCoded = jsonParas;
-
             // ContentLength must be the byte count, not the character count: "中" is one char but
             // three UTF-8 bytes.
             byte[] payload;
             //将字符串转化为字节  
-            payload = System.Text.Encoding.UTF8.GetBytes(paraUrlCoded);
+            payload = System.Text.Encoding.UTF8.GetBytes(jsonParas);
             //设置请求的ContentLength    
             request.ContentLength = payload.Length;
             //发送请求，获得请求流 

@@ -19,9 +19,7 @@ using static System.Resources.ResXFileRef;
 using System.IO;
 using System.Windows.Documents;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
 using System.Windows.Controls;
-using System;
 using System.Data.SqlClient;
 using Microsoft.VisualBasic.ApplicationServices;
 
@@ -80,8 +78,8 @@ namespace SELNEDOR.ViewModels
                 int sudu = number[r.Next(4)];
                 string soupcr = "";
                 HttpRequest Http = new HttpRequest();
-                string address = IP.ToString().Trim();
-                string address_port = IPPort.ToString().Trim();
+                string address = IP.Trim();
+                string address_port = IPPort.Trim();
                 var time = System.DateTime.Now.ToString();
                 bool judip = IPhelp.JudgeIPFormat(address);
                 string ip_me = "127.0.0.1:7789";
@@ -129,14 +127,7 @@ namespace SELNEDOR.ViewModels
                                 Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping
                             });
 
-                            try
-                            {
-                                object t1 = Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
-                            }
-                            catch (Exception)
-                            {
-                                throw;
-                            }
+                            Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
                             string queryRzByIdStr = Http.HttpGet("http://" + Properties.Settings.Default.server + ":9000/queryRzById/" + id.ToString());
                             JObject queryRzByIdjson = (JObject)JToken.Parse(queryRzByIdStr);
                             var signs = queryRzByIdjson["Sign"];
@@ -207,14 +198,7 @@ namespace SELNEDOR.ViewModels
                                 Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping
                             });
 
-                            try
-                            {
-                                object t1 = Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
-                            }
-                            catch (Exception)
-                            {
-                                throw;
-                            }
+                            Http.HttpPost("http://" + Properties.Settings.Default.server + ":9000/addRz", jsonaddRz);
 
                             string queryRzByIdStr = Http.HttpGet("http://" + Properties.Settings.Default.server + ":9000/queryRzById/" + id);
                             JObject queryRzByIdjson = (JObject)JToken.Parse(queryRzByIdStr);

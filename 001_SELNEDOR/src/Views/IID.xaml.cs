@@ -200,8 +200,7 @@ namespace SELNEDOR.Views
             if (e.RemovedItems.Count != 0)
             {
                 ComboBox cb = (ComboBox)sender;
-                var str = cb.SelectedItem;
-                if (str != null)
+                if (cb.SelectedItem != null)
                 {
                     MessageBoxResult result = MessageBox.Show("确认要更新标注吗？", "更新提示", MessageBoxButton.YesNo, MessageBoxImage.Question);
                     if (result == MessageBoxResult.Yes)

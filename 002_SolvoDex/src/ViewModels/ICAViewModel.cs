@@ -311,7 +311,6 @@ public partial class ICAViewModel : ObservableObject
             // checked above.
             string code = responseJson["code"]!.ToString();
             List < string > fields = new();
-            List<int> index = new();
             // Slots 1 to 19 name the fields in the order the service returns their values, so the
             // first returned value belongs to "type".
             string[] list = new string[20];
@@ -357,7 +356,6 @@ public partial class ICAViewModel : ObservableObject
                     .Select(item => item.Index);
                 foreach(int i in result)
                 {
-                    index.Add(i);
                     fields.Add(list[i]);                    
                 }
                 // Assigning a new list raises the change notification; adding to the existing list
