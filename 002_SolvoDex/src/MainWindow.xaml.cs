@@ -237,7 +237,7 @@ namespace SolvoDex
         private bool CheckIIDPlugin()
         {
             
-            bool flag = false;
+            bool installed = false;
             RegistryKey retkeyLocalMachine = Microsoft.Win32.Registry.LocalMachine;//HKEY_LOCAL_MACHINE
             RegistryKey retkeySoftware = retkeyLocalMachine.OpenSubKey("SOFTWARE");
             string[] aimnodesofSOFTWARE = retkeySoftware.GetSubKeyNames();
@@ -247,10 +247,10 @@ namespace SolvoDex
             RegistryKey retkeyWOW6432Node = retkeySoftware.OpenSubKey("WOW6432Node");
             string[] aimnodesofWOW6432Node = retkeyWOW6432Node?.GetSubKeyNames() ?? Array.Empty<string>();
             if (aimnodesofSOFTWARE.Contains("WinPcap"))
-                flag = true;
+                installed = true;
             if (aimnodesofWOW6432Node.Contains("WinPcap"))
-                flag = true;
-            if (flag == false)
+                installed = true;
+            if (installed == false)
             {
                 System.Windows.MessageBox.Show("检测到尚未安装IID流量检测相关插件，即将安装该插件，请安装后重新打开！", "提示");
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
@@ -261,7 +261,7 @@ namespace SolvoDex
                 process.Start();
                 Close();
             }
-            return flag;
+            return installed;
         }
        
         private void InitIIDProcess()

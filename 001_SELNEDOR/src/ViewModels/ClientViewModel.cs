@@ -62,7 +62,7 @@ namespace SELNEDOR.ViewModels
         [ObservableProperty]
         private string runMessageBox = "";
         public bool Flag;
-        int[] number = new int[] { 900, 1000, 1100, 1200, 800 };
+        int[] speeds = new int[] { 900, 1000, 1100, 1200, 800 };
         System.Random r = new System.Random();
       
         public ClientViewModel()
@@ -75,7 +75,7 @@ namespace SELNEDOR.ViewModels
             await Task.Run(() =>
             {
                 //进度模拟速度
-                int sudu = number[r.Next(4)];
+                int sudu = speeds[r.Next(4)];
                 string soupcr = "";
                 HttpRequest Http = new HttpRequest();
                 string address = IP.Trim();
@@ -244,7 +244,7 @@ namespace SELNEDOR.ViewModels
                     {
                         Task t = new Task(() =>
                         {
-                            bool a = false;
+                            bool passed = false;
                             for (double i = 0; i <= 100; i++)
                             {
                                 ProgressValue = i / (100);
@@ -265,59 +265,59 @@ namespace SELNEDOR.ViewModels
                                 if (i == 0)
                                 {
                                     ShowMsg("开始身份认证                                                                           " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.05) & a)
+                                if ((i / 100 == 0.05) & passed)
                                 {
                                     ShowMsg("正在获取PCR值和签名值                                                         " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.10 & a))
+                                if ((i / 100 == 0.10 & passed))
                                 {
                                     ShowMsg("PCR获取成功                                                                           " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.15 & a))
+                                if ((i / 100 == 0.15 & passed))
                                 {
                                     ShowMsg("PCR:(" + soupcr + ")");
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.20 & a))
+                                if ((i / 100 == 0.20 & passed))
                                 {
                                     ShowMsg("获取度量日志                                                                          " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.30 & a))
+                                if ((i / 100 == 0.30 & passed))
                                 {
                                     ShowMsg("度量日志获取成功                                                                   " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.40 & a))
+                                if ((i / 100 == 0.40 & passed))
                                 {
                                     ShowMsg("正在获取AIK公钥                                                                     " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.50 & a))
+                                if ((i / 100 == 0.50 & passed))
                                 {
                                     ShowMsg("AIK公钥获取成功                                                                     " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.60 & a))
+                                if ((i / 100 == 0.60 & passed))
                                 {
                                     ShowMsg("正在进行双方完整性度量与校验                                             " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.70 & a))
+                                if ((i / 100 == 0.70 & passed))
                                 {
                                     ShowMsg("签名验证中                                                                              " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.80 & a))
+                                if ((i / 100 == 0.80 & passed))
                                 {
                                     ShowMsg("签名验证成功                                                                          " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 0.90 & a))
+                                if ((i / 100 == 0.90 & passed))
                                 {
                                     string valid;
                                     try
@@ -336,25 +336,25 @@ namespace SELNEDOR.ViewModels
                                     {
                                         ShowMsg("完整性度量校验成功                                                               " + System.DateTime.Now.ToString());
                                         
-                                        a = true;
+                                        passed = true;
                                     }
                                     else
                                     {
                                         ShowMsg("完整性度量校验失败                                                               " + System.DateTime.Now.ToString());
 
-                                        a = false;
+                                        passed = false;
                                         ProgressLabel = "认证失败！";
                                         IPEnable = true;
                                         return;
                                     }
 
                                 }
-                                if ((i / 100 == 0.98 & a))
+                                if ((i / 100 == 0.98 & passed))
                                 {
                                     ShowMsg("身份认证成功                                                                          " + System.DateTime.Now.ToString());
-                                    a = true;
+                                    passed = true;
                                 }
-                                if ((i / 100 == 1 & a))
+                                if ((i / 100 == 1 & passed))
                                 {
                                     ProgressLabel = "认证成功！";
                                     Flag = true;

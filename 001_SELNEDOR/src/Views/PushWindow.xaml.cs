@@ -33,7 +33,7 @@ namespace SELNEDOR.Views
         private string[] GetFiles()
         {
             // Stays null when the dialog is cancelled.
-            string[] str = null;
+            string[] files = null;
             var openFileDialog = new OpenFileDialog
             {
                 Title = "请选择文件",
@@ -41,8 +41,8 @@ namespace SELNEDOR.Views
                 Multiselect = true
             };
             if (openFileDialog.ShowDialog() == true)
-                str = openFileDialog.FileNames;
-            return str;
+                files = openFileDialog.FileNames;
+            return files;
         }
 
         /// <summary>

@@ -51,23 +51,23 @@ namespace SELNEDOR.Views
             var sql = "select * from INSGversion order by update_time desc";
             DataTable dt = DBhelp.Getdt(sql);
             var db_ver = dt.Rows[0]["version"].ToString();
-            string[] oneArr = ver.Split('.');
-            string[] copies = db_ver.Split('.');
+            string[] verArr = ver.Split('.');
+            string[] dbVerArr = db_ver.Split('.');
             // Parts are compared as integers, so "1.10.0" ranks above "1.9.0". Each part has its
             // own Convert.ToInt32 call, and counts only when the parts before it are equal.
-            if (Convert.ToInt32(copies[0]) > Convert.ToInt32(oneArr[0]))
+            if (Convert.ToInt32(dbVerArr[0]) > Convert.ToInt32(verArr[0]))
             {
                 MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
-            if (Convert.ToInt32(copies[0]) == Convert.ToInt32(oneArr[0]) && Convert.ToInt32(copies[1]) > Convert.ToInt32(oneArr[1]))
+            if (Convert.ToInt32(dbVerArr[0]) == Convert.ToInt32(verArr[0]) && Convert.ToInt32(dbVerArr[1]) > Convert.ToInt32(verArr[1]))
             {
                 MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
 
-            if (Convert.ToInt32(copies[0]) == Convert.ToInt32(oneArr[0]) && Convert.ToInt32(copies[1]) == Convert.ToInt32(oneArr[1]) && Convert.ToInt32(copies[2]) > Convert.ToInt32(oneArr[2]))
+            if (Convert.ToInt32(dbVerArr[0]) == Convert.ToInt32(verArr[0]) && Convert.ToInt32(dbVerArr[1]) == Convert.ToInt32(verArr[1]) && Convert.ToInt32(dbVerArr[2]) > Convert.ToInt32(verArr[2]))
             {
                 MessageBox.Show("请下载最新版本", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;

@@ -47,7 +47,7 @@ namespace SolvoDex.Utils
                     JObject json = JObject.Parse(responseContent);
                     string code = json["code"].ToString();
                     List<string> result = new List<string>();
-                    string[] allindex = { "", "type", "version", "ihl", "tos", "len", "id", "frag", "ttl", "proto", "ip_chksum", "sport", "dport", "seq", "ack", "dataofs", "reserved", "window", "urgptr", "tcp_chksum" };
+                    string[] fieldNames = { "", "type", "version", "ihl", "tos", "len", "id", "frag", "ttl", "proto", "ip_chksum", "sport", "dport", "seq", "ack", "dataofs", "reserved", "window", "urgptr", "tcp_chksum" };
                     
                     if (code == "200")
                     {
@@ -61,7 +61,7 @@ namespace SolvoDex.Utils
                                      .Select(item => item.Index);
                         foreach (var item in max)
                         {
-                            result.Add(allindex[item] + ":" + temArr[item]);
+                            result.Add(fieldNames[item] + ":" + temArr[item]);
                         }
                         string beginTime = time.AddHours(-6).ToString("yyyy-MM-dd HH:mm:ss");
                         string endTime = time.ToString("yyyy-MM-dd HH:mm:ss");

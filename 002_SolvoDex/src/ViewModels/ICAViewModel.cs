@@ -313,31 +313,31 @@ public partial class ICAViewModel : ObservableObject
             List < string > fields = new();
             // Slots 1 to 19 name the fields in the order the service returns their values, so the
             // first returned value belongs to "type".
-            string[] list = new string[20];
-                list[1] = "type";
-                list[2] = "version";
-                list[3] = "ihl";
-                list[4] = "tos";
-                list[5] = "len";
-                list[6] = "id";
-                list[7] = "frag";
-                list[8] = "ttl";
-                list[9] = "proto";
-                list[10] = "ip_chksum";
-                list[11] = "sport";
-                list[12] = "dport";
-                list[13] = "seq";
-                list[14] = "ack";
-                list[15] = "dataofs";
-                list[16] = "reserved";
-                list[17] = "window";
-                list[18] = "urgptr";
-                list[19] = "tcp_chksum";
+            string[] fieldNames = new string[20];
+                fieldNames[1] = "type";
+                fieldNames[2] = "version";
+                fieldNames[3] = "ihl";
+                fieldNames[4] = "tos";
+                fieldNames[5] = "len";
+                fieldNames[6] = "id";
+                fieldNames[7] = "frag";
+                fieldNames[8] = "ttl";
+                fieldNames[9] = "proto";
+                fieldNames[10] = "ip_chksum";
+                fieldNames[11] = "sport";
+                fieldNames[12] = "dport";
+                fieldNames[13] = "seq";
+                fieldNames[14] = "ack";
+                fieldNames[15] = "dataofs";
+                fieldNames[16] = "reserved";
+                fieldNames[17] = "window";
+                fieldNames[18] = "urgptr";
+                fieldNames[19] = "tcp_chksum";
                 if (code == "200")
             {
                 List<string> rawResult = new();
                 // The padding entry shifts every returned value up by one position, so that its
-                // position matches its field name in list, where slot 0 is left empty.
+                // position matches its field name in fieldNames, where slot 0 is left empty.
                 rawResult.Add("0");
                 rawResult.AddRange(responseJson["value"]!.ToObject<List<string>>()!);
                 // Pairs each value with its position and keeps the positions of the five largest.
@@ -356,7 +356,7 @@ public partial class ICAViewModel : ObservableObject
                     .Select(item => item.Index);
                 foreach(int i in result)
                 {
-                    fields.Add(list[i]);                    
+                    fields.Add(fieldNames[i]);                    
                 }
                 // Assigning a new list raises the change notification; adding to the existing list
                 // would not.

@@ -137,15 +137,15 @@ namespace SolvoDex.Views
             Border b = (Border)sender;
             // Each bordered entry looks up pop1 through its own name scope, so only the popup of
             // the hovered entry opens.
-            var temp = (System.Windows.Controls.Primitives.Popup)b.FindName("pop1");
-            temp.IsOpen = true;
+            var pop1 = (System.Windows.Controls.Primitives.Popup)b.FindName("pop1");
+            pop1.IsOpen = true;
         }
 
         private void border_MouseLeave(object sender, MouseEventArgs e)
         {
             Border b = (Border)sender;
-            var temp = (System.Windows.Controls.Primitives.Popup)b.FindName("pop1");
-            temp.IsOpen = false;
+            var pop1 = (System.Windows.Controls.Primitives.Popup)b.FindName("pop1");
+            pop1.IsOpen = false;
         }
 
         /// <summary>
@@ -229,10 +229,10 @@ namespace SolvoDex.Views
         private void Send_Click(object sender, RoutedEventArgs e)
         {
             // Without an IIDViewModel as DataContext, the click does nothing.
-            var nativeCommand = DataContext as IIDViewModel;
-            if (nativeCommand is not null)
+            var viewModel = DataContext as IIDViewModel;
+            if (viewModel is not null)
             {
-                nativeCommand.SendSomethingCommand.Execute(null);
+                viewModel.SendSomethingCommand.Execute(null);
             }
         }
     }
